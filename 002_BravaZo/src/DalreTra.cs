@@ -166,15 +166,12 @@ namespace BravaZo
         {
             try
             {
-                DateTime dtCompare = new DateTime(0, 0, 0, 0, 0, 0);
-                dtCompare.AddYears(dtSetValue.Year - 1900);
-                dtCompare.AddDays(dtSetValue.Date.Day);
-                dtCompare.AddMonths(dtSetValue.Date.Month);
-                TimeSpan stLength = new TimeSpan(dtCompare.Ticks);
+                TimeSpan stLength = dtSetValue - new DateTime(1900, 1, 1);
 
-                // Day counts above 9999999 are rejected; otherwise the day count goes to numDays
-                // and the whole DateTime goes to the picker, whose format shows only its hours and
-                // minutes.
+                // The day count is the whole days from the base date 1900-01-01 that the other
+                // SetValue overloads give the picker. Counts above 9999999 are rejected; otherwise
+                // the day count goes to numDays and the whole DateTime goes to the picker, whose
+                // format shows only its hours and minutes.
                 if (stLength.Days > 9999999)
                 {
                     throw new Exception("Days must be less than 9999999");
