@@ -1,0 +1,1 @@
+-- Creates the stored procedures of the asset database.

@@ -1,0 +1,1 @@
+-- Creates the user data types of the inventory database.

@@ -1,0 +1,1 @@
+-- Creates the database accounts in the database chosen by the scripts before it.

@@ -1,0 +1,1 @@
+-- Creates the table constraints of the inventory database.

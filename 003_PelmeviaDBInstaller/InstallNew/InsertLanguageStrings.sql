@@ -1,0 +1,1 @@
+-- Inserts the language strings of the asset database.

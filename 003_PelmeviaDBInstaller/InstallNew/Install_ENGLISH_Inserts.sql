@@ -1,0 +1,1 @@
+-- Inserts the English texts into the database chosen by the scripts before it.

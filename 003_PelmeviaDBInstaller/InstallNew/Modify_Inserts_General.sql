@@ -1,0 +1,1 @@
+-- Adjusts the inserted data of the asset database for the general edition.

@@ -1,0 +1,1 @@
+-- Sample trial script: the data of a demo company, run after the install scripts in the new database.

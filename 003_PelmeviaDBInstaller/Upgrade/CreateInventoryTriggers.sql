@@ -1,0 +1,1 @@
+-- Creates the triggers of the inventory database.

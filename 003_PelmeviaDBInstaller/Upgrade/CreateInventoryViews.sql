@@ -1,0 +1,1 @@
+-- Creates the views of the inventory database.

@@ -1,0 +1,1 @@
+-- Drops the table constraints of the inventory database before its tables are upgraded.

@@ -1,0 +1,1 @@
+-- Inserts the language strings of the mobile clients into the asset database.

@@ -1,0 +1,1 @@
+-- Sets the options of the product database.

@@ -1,0 +1,3 @@
+-- Upgrades the user data types of the asset database.
+USE [PelmeviaTrackAsset]
+GO

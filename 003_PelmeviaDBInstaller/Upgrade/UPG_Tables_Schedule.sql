@@ -1,0 +1,1 @@
+-- Upgrades the Schedule tables of the asset database.

@@ -1,0 +1,1 @@
+-- Upgrades the address tables of the asset database.

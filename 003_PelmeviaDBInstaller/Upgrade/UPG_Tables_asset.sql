@@ -1,0 +1,1 @@
+-- Upgrades the asset tables of the asset database.

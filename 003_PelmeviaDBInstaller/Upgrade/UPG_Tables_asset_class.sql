@@ -1,0 +1,1 @@
+-- Upgrades the asset class tables of the asset database.

@@ -1,0 +1,1 @@
+-- Upgrades the contracts tables of the asset database.

@@ -1,0 +1,1 @@
+-- Upgrades the customer tables of the asset database.

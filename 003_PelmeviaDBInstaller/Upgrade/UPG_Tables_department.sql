@@ -1,0 +1,1 @@
+-- Upgrades the department tables of the asset database.

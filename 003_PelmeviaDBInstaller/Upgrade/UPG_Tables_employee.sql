@@ -1,0 +1,1 @@
+-- Upgrades the employee tables of the asset database.

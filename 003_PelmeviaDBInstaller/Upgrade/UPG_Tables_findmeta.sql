@@ -1,0 +1,1 @@
+-- Upgrades the findmeta tables of the asset database.

@@ -1,0 +1,1 @@
+-- Upgrades the form field meta tables of the asset database.

@@ -1,0 +1,1 @@
+-- Upgrades the item tables of the asset database.

@@ -1,0 +1,1 @@
+-- Upgrades the label name tables of the asset database.

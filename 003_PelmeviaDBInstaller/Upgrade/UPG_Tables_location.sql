@@ -1,0 +1,1 @@
+-- Upgrades the location tables of the asset database.

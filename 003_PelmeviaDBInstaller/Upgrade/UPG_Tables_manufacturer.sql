@@ -1,0 +1,1 @@
+-- Upgrades the manufacturer tables of the asset database.

@@ -1,0 +1,1 @@
+-- Upgrades the asset tables that need no changes.

@@ -1,0 +1,1 @@
+-- Upgrades the phone tables of the asset database.

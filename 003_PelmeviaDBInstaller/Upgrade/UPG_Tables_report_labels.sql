@@ -1,0 +1,1 @@
+-- Upgrades the report labels tables of the asset database.

@@ -1,0 +1,1 @@
+-- Upgrades the report name tables of the asset database.

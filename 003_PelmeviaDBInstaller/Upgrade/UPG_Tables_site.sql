@@ -1,0 +1,1 @@
+-- Upgrades the site tables of the asset database.

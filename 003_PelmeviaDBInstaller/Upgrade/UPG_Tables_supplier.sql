@@ -1,0 +1,1 @@
+-- Upgrades the supplier tables of the asset database.

@@ -1,0 +1,1 @@
+-- Upgrades the users tables of the asset database.

@@ -1,0 +1,1 @@
+-- Upgrades an inventory database from version 3.4 to 3.7.

@@ -1,0 +1,1 @@
+-- Upgrades the tables of the asset database.

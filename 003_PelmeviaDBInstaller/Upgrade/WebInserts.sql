@@ -1,0 +1,1 @@
+-- Inserts the data of the inventory web module.

@@ -1,0 +1,3 @@
+-- Creates the tables of the inventory web module.
+USE [PelmeviaTrackInventory]
+GO
