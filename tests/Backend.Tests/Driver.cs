@@ -1,0 +1,205 @@
+/*
+ * Test helpers: starts the SQL Server stand-in, prepares a working folder like the installer's
+ * own, runs Program.Main and answers the windows that open, as a user would, from a timer on the
+ * UI thread.
+ */
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Pelmevia.DBInstaller;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Backend.Tests
+{
+    /// <summary>A stand-in SQL Server instance on 127.0.0.1, stopped on Dispose.</summary>
+    public class StandIn : IDisposable
+    {
+        private static int s_nNextPort = 14400 + Process.GetCurrentProcess().Id % 500 * 10;
+        private Process m_Process;
+        public string Server;
+        public string Root;
+
+        public StandIn(int nVersion, params string[] logins)
+        {
+            int nPort = s_nNextPort++;
+            Server = "127.0.0.1," + nPort;
+            Root = Path.Combine(Driver.NewFolder(), "MSSQL");
+            string sDll = Path.Combine(Driver.RepoRoot, "stubs", "SqlServerStandIn", "bin", "Debug", "net10.0", "SqlServerStandIn.dll");
+            ProcessStartInfo psi = new ProcessStartInfo("dotnet", "\"" + sDll + "\" " + nPort + " \"" + Root + "\" " + nVersion + " " + string.Join(" ", logins));
+            psi.UseShellExecute = false;
+            psi.RedirectStandardOutput = true;
+            m_Process = Process.Start(psi);
+            string sLine;
+            while ((sLine = m_Process.StandardOutput.ReadLine()) != null && !sLine.Contains("listening"))
+            {
+            }
+        }
+
+        /// <summary>Runs one statement on a database of this instance as sa and returns the first column of each row.</summary>
+        public List<string> Query(string sDatabase, string sSql)
+        {
+            List<string> rows = new List<string>();
+            using (System.Data.SqlClient.SqlConnection cn = new System.Data.SqlClient.SqlConnection("Data Source=" + Server + ";Initial Catalog=" + sDatabase + ";User ID=sa;Password=Secret1;Pooling=false"))
+            {
+                cn.Open();
+                System.Data.SqlClient.SqlCommand cmd = cn.CreateCommand();
+                cmd.CommandText = sSql;
+                using (System.Data.SqlClient.SqlDataReader reader = cmd.ExecuteReader())
+                    while (reader.Read())
+                        rows.Add(Convert.ToString(reader.GetValue(0)));
+            }
+            return rows;
+        }
+
+        public void Dispose()
+        {
+            if (!m_Process.HasExited)
+                m_Process.Kill();
+            m_Process.WaitForExit();
+        }
+    }
+
+    /// <summary>What the installer's window showed when it ended, and its exit code.</summary>
+    public class Run
+    {
+        public int ExitCode;
+        public string Instruction = "";
+        public string Errors = "";
+        public bool NextClicked;
+        public List<string> Shown = new List<string>();
+    }
+
+    public static class Driver
+    {
+        public static readonly string TestBin = Path.GetDirectoryName(new Uri(typeof(Driver).Assembly.CodeBase).LocalPath);
+        public static readonly string RepoRoot = Path.GetFullPath(Path.Combine(TestBin, "..", "..", "..", "..", ".."));
+
+        public static string NewFolder()
+        {
+            string p = Path.Combine(Path.GetTempPath(), "backend-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(p);
+            return p;
+        }
+
+        /// <summary>
+        /// A fresh folder holding what the installer's own folder holds, made the current
+        /// directory, with Program's settings back at their start values.
+        /// </summary>
+        public static string NewWorkFolder()
+        {
+            string p = NewFolder();
+            File.Copy(Path.Combine(TestBin, "WtSqlTool.exe"), Path.Combine(p, "WtSqlTool.exe"));
+            foreach (string sFolder in new[] { "InstallNew", "Upgrade", "Trial" })
+            {
+                Directory.CreateDirectory(Path.Combine(p, sFolder));
+                foreach (string f in Directory.GetFiles(Path.Combine(TestBin, sFolder)))
+                    File.Copy(f, Path.Combine(p, sFolder, Path.GetFileName(f)));
+            }
+            Environment.CurrentDirectory = p;
+            foreach (FieldInfo fi in typeof(Program).GetFields(BindingFlags.Public | BindingFlags.Static))
+                fi.SetValue(null, fi.FieldType == typeof(bool) ? (object)false : "");
+            Program.SqlIntegrated = "NO";
+            Program.SqlUser = "sa";
+            return p;
+        }
+
+        public static T Get<T>(object o, string sField)
+        {
+            return (T)o.GetType().GetField(sField, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+        }
+
+        /// <summary>Clicks a button of a form once the current event is done.</summary>
+        public static void Click(Form f, string sButton)
+        {
+            Button b = Get<Button>(f, sButton);
+            f.BeginInvoke((MethodInvoker)delegate { b.PerformClick(); });
+        }
+
+        /// <summary>The text of a message box, or null for another form.</summary>
+        public static string MessageText(Form f)
+        {
+            FieldInfo fi = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+            return fi == null ? null : (string)fi.GetValue(f);
+        }
+
+        /// <summary>Presses the message box button with this caption.</summary>
+        public static void Answer(Form f, string sButton)
+        {
+            Button b = f.Controls.OfType<Button>().First(x => x.Text == sButton);
+            f.BeginInvoke((MethodInvoker)delegate { b.PerformClick(); });
+        }
+
+        /// <summary>Fills ProvideInfo and presses OK.</summary>
+        public static void Login(Form f, string sServer, string sLogin, string sPassword)
+        {
+            Get<ComboBox>(f, "cbInstance").Text = sServer;
+            Get<TextBox>(f, "tbLogin").Text = sLogin;
+            Get<TextBox>(f, "tbPassword").Text = sPassword;
+            Click(f, "btnNext");
+        }
+
+        /// <summary>
+        /// Runs Program.Main with the arguments. Each tick, every open window not yet handled goes
+        /// to answer first (true: handled). Left alone, the installer's window presses Next once on
+        /// the welcome step when bNext, and Finish on the final step, where its texts are recorded;
+        /// a message box is recorded and closed with its first button.
+        /// </summary>
+        public static Run RunProgram(bool bNext, Func<Form, bool> answer, params string[] args)
+        {
+            Run run = new Run();
+            HashSet<Form> handled = new HashSet<Form>();
+            Timer timer = new Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                List<Form> forms = Application.OpenForms.Cast<Form>().ToList();
+                foreach (Form f in forms.Where(x => !handled.Contains(x)))
+                {
+                    if (answer(f))
+                        handled.Add(f);
+                    else if (f is MainForm)
+                    {
+                        int nStep = Get<int>(f, "m_nCurrentStep");
+                        if (forms.Count > 1 || !f.Visible)
+                            continue;
+                        if (nStep == 0 && bNext && !run.NextClicked)
+                        {
+                            run.NextClicked = true;
+                            Click(f, "btnNext");
+                        }
+                        else if (nStep == 10)
+                        {
+                            run.Instruction = Get<Label>(f, "lblInstruction").Text;
+                            run.Errors = Get<RichTextBox>(f, "rtbErrors").Text;
+                            handled.Add(f);
+                            Click(f, "btnCancel");
+                        }
+                    }
+                    else if (MessageText(f) != null)
+                    {
+                        run.Shown.Add(MessageText(f));
+                        handled.Add(f);
+                        Answer(f, f.Controls.OfType<Button>().First().Text);
+                    }
+                }
+            };
+            timer.Start();
+            try
+            {
+                run.ExitCode = Program.Main(args);
+            }
+            finally
+            {
+                timer.Dispose();
+                Environment.ExitCode = 0;
+            }
+            return run;
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using Pelmevia.DBInstaller;
+using Pelmevia.Resources;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>Starting the installer, and the access-code dialog, with no server.</summary>
+    public class StartTests
+    {
+        [Fact]
+        public void Start_WithoutProduct_ShowsTheMessageAndEndsNonZero()
+        {
+            Driver.NewWorkFolder();
+            Run run = Driver.RunProgram(false, f => false);
+
+            Assert.NotEqual(0, run.ExitCode);
+            Assert.Equal(new[] { WtLanguageStrings.ERROR_MUST_PASS_IN_PRODUCT_NAME_AS_PARAMETER }, run.Shown);
+        }
+
+        [Fact]
+        public void Start_WithUnreachableServer_EndsOnFinalScreenWithNoValidPassword()
+        {
+            string p = Driver.NewWorkFolder();
+            Run run = Driver.RunProgram(true, f => false, "INVENTORYCONTROL7", "SqlInstance=127.0.0.1,1");
+
+            Assert.Contains(WtLanguageStrings.ERROR_NO_VALID_PASSWORD, run.Errors);
+            Assert.False(run.NextClicked);
+            Assert.Equal(0, run.ExitCode);
+            Assert.Equal("ERROR", File.ReadAllText(Path.Combine(p, "ResultsForInstaller.log")).Trim());
+        }
+
+        [Fact]
+        public void AskForPassword_RefusesEmptyAndMismatchedEntries_AndReturnsAMatchingOne()
+        {
+            WtResourceInternal.InitializeResources();
+            List<string> shown = new List<string>();
+            using (Timer timer = new Timer())
+            using (AskForPasswordDialog dlg = new AskForPasswordDialog("MobileAsset"))
+            {
+                timer.Interval = 100;
+                timer.Tick += delegate
+                {
+                    foreach (Form f in Application.OpenForms)
+                        if (Driver.MessageText(f) != null && !f.Disposing && shown.Count < 3)
+                        {
+                            shown.Add(Driver.MessageText(f));
+                            Driver.Answer(f, "OK");
+                            break;
+                        }
+                };
+                timer.Start();
+                dlg.Show();
+                TextBox tbPassword = Driver.Get<TextBox>(dlg, "tbPassword");
+                TextBox tbConfirm = Driver.Get<TextBox>(dlg, "tbPasswordConfirm");
+                Button btnOK = Driver.Get<Button>(dlg, "btnOK");
+
+                btnOK.PerformClick();
+                tbPassword.Text = "Code1";
+                tbConfirm.Text = "Code2";
+                btnOK.PerformClick();
+                Assert.Equal(DialogResult.None, dlg.DialogResult);
+
+                tbConfirm.Text = "Code1";
+                btnOK.PerformClick();
+                Assert.Equal(new[] { WtLanguageStrings.ERROR_ASK_PASSWORD_NO_EMPTY_PSWD, WtLanguageStrings.ERROR_ASK_PASSWORD_INCONSISTENT_ENTRY }, shown);
+                Assert.Equal(DialogResult.OK, dlg.DialogResult);
+                Assert.Equal("Code1", dlg.Password);
+            }
+        }
+    }
+}
