@@ -24,10 +24,12 @@ namespace Backend.Tests
         private Process m_Process;
         public string Server;
         public string Root;
+        private string m_sSaPassword;
 
         public StandIn(int nVersion, params string[] logins)
         {
             int nPort = s_nNextPort++;
+            m_sSaPassword = logins[0].Split(':')[1];
             Server = "127.0.0.1," + nPort;
             Root = Path.Combine(Driver.NewFolder(), "MSSQL");
             string sDll = Path.Combine(Driver.RepoRoot, "stubs", "SqlServerStandIn", "bin", "Debug", "net10.0", "SqlServerStandIn.dll");
@@ -41,18 +43,22 @@ namespace Backend.Tests
             }
         }
 
-        /// <summary>Runs one statement on a database of this instance as sa and returns the first column of each row.</summary>
+        /// <summary>Runs a batch on a database of this instance as sa and returns each row, its columns joined by '|'.</summary>
         public List<string> Query(string sDatabase, string sSql)
         {
             List<string> rows = new List<string>();
-            using (System.Data.SqlClient.SqlConnection cn = new System.Data.SqlClient.SqlConnection("Data Source=" + Server + ";Initial Catalog=" + sDatabase + ";User ID=sa;Password=Secret1;Pooling=false"))
+            using (System.Data.SqlClient.SqlConnection cn = new System.Data.SqlClient.SqlConnection("Data Source=" + Server + ";Initial Catalog=" + sDatabase + ";User ID=sa;Password=" + m_sSaPassword + ";Pooling=false"))
             {
                 cn.Open();
                 System.Data.SqlClient.SqlCommand cmd = cn.CreateCommand();
                 cmd.CommandText = sSql;
                 using (System.Data.SqlClient.SqlDataReader reader = cmd.ExecuteReader())
                     while (reader.Read())
-                        rows.Add(Convert.ToString(reader.GetValue(0)));
+                    {
+                        object[] values = new object[reader.FieldCount];
+                        reader.GetValues(values);
+                        rows.Add(string.Join("|", values));
+                    }
             }
             return rows;
         }
@@ -126,6 +132,27 @@ namespace Backend.Tests
         {
             FieldInfo fi = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
             return fi == null ? null : (string)fi.GetValue(f);
+        }
+
+        /// <summary>
+        /// Starts answering every message box with OK, each recorded as its caption, ': ' and its
+        /// text.
+        /// </summary>
+        public static Timer AnswerMessageBoxes(List<string> shown)
+        {
+            HashSet<Form> handled = new HashSet<Form>();
+            Timer timer = new Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(x => MessageText(x) != null && handled.Add(x)).ToList())
+                {
+                    shown.Add(f.Text + ": " + MessageText(f));
+                    Answer(f, "OK");
+                }
+            };
+            timer.Start();
+            return timer;
         }
 
         /// <summary>Presses the message box button with this caption.</summary>

@@ -20,16 +20,22 @@ namespace Backend.Tests
             Assert.Equal(new[] { WtLanguageStrings.ERROR_MUST_PASS_IN_PRODUCT_NAME_AS_PARAMETER }, run.Shown);
         }
 
-        [Fact]
-        public void Start_WithUnreachableServer_EndsOnFinalScreenWithNoValidPassword()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Start_WithNoWorkingPassword_EndsOnFinalScreenWithNoValidPassword(bool bServerRunning)
         {
             string p = Driver.NewWorkFolder();
-            Run run = Driver.RunProgram(true, f => false, "INVENTORYCONTROL7", "SqlInstance=127.0.0.1,1");
+            using (StandIn sql = bServerRunning ? new StandIn(661, "sa:Secret1:sysadmin") : null)
+            {
+                Run run = Driver.RunProgram(true, f => false, "INVENTORYCONTROL7",
+                    "SqlInstance=" + (bServerRunning ? sql.Server : "127.0.0.1,1"), "SqlPassword=Wrong");
 
-            Assert.Contains(WtLanguageStrings.ERROR_NO_VALID_PASSWORD, run.Errors);
-            Assert.False(run.NextClicked);
-            Assert.Equal(0, run.ExitCode);
-            Assert.Equal("ERROR", File.ReadAllText(Path.Combine(p, "ResultsForInstaller.log")).Trim());
+                Assert.Contains(WtLanguageStrings.ERROR_NO_VALID_PASSWORD, run.Errors);
+                Assert.False(run.NextClicked);
+                Assert.Equal(0, run.ExitCode);
+                Assert.Equal("ERROR", File.ReadAllText(Path.Combine(p, "ResultsForInstaller.log")).Trim());
+            }
         }
 
         [Fact]
@@ -37,21 +43,9 @@ namespace Backend.Tests
         {
             WtResourceInternal.InitializeResources();
             List<string> shown = new List<string>();
-            using (Timer timer = new Timer())
+            using (Timer timer = Driver.AnswerMessageBoxes(shown))
             using (AskForPasswordDialog dlg = new AskForPasswordDialog("MobileAsset"))
             {
-                timer.Interval = 100;
-                timer.Tick += delegate
-                {
-                    foreach (Form f in Application.OpenForms)
-                        if (Driver.MessageText(f) != null && !f.Disposing && shown.Count < 3)
-                        {
-                            shown.Add(Driver.MessageText(f));
-                            Driver.Answer(f, "OK");
-                            break;
-                        }
-                };
-                timer.Start();
                 dlg.Show();
                 TextBox tbPassword = Driver.Get<TextBox>(dlg, "tbPassword");
                 TextBox tbConfirm = Driver.Get<TextBox>(dlg, "tbPasswordConfirm");
@@ -65,7 +59,8 @@ namespace Backend.Tests
 
                 tbConfirm.Text = "Code1";
                 btnOK.PerformClick();
-                Assert.Equal(new[] { WtLanguageStrings.ERROR_ASK_PASSWORD_NO_EMPTY_PSWD, WtLanguageStrings.ERROR_ASK_PASSWORD_INCONSISTENT_ENTRY }, shown);
+                Assert.Equal(new[] { WtLanguageStrings.TITLE_ERROR + ": " + WtLanguageStrings.ERROR_ASK_PASSWORD_NO_EMPTY_PSWD,
+                    WtLanguageStrings.TITLE_ERROR + ": " + WtLanguageStrings.ERROR_ASK_PASSWORD_INCONSISTENT_ENTRY }, shown);
                 Assert.Equal(DialogResult.OK, dlg.DialogResult);
                 Assert.Equal("Code1", dlg.Password);
             }

@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Pelmevia.DBInstaller;
+using Pelmevia.Resources;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>The installer's jobs run end to end against stand-in instances.</summary>
+    public class InstallTests
+    {
+        private const string VERSION_QUERY = "select option_value from app_options where code = '101'";
+
+        /// <summary>Answers the backup dialog with the button, recording what it said.</summary>
+        private static Func<Form, bool> Backups(List<string> said, string sButton)
+        {
+            return f =>
+            {
+                if (!(f is BackupDialog))
+                    return false;
+                said.Add(Driver.Get<RichTextBox>(f, "lblInstructions").Text);
+                Driver.Click(f, sButton);
+                return true;
+            };
+        }
+
+        /// <summary>Makes a database as an older or current install left it.</summary>
+        private static void MakeDatabase(StandIn sql, string sName, string sVersion)
+        {
+            sql.Query("master", "CREATE DATABASE [" + sName + "]");
+            sql.Query(sName, "CREATE TABLE app_options (code nvarchar(10), option_value nvarchar(50))\nINSERT INTO app_options (code, option_value) VALUES ('101', '" + sVersion + "')");
+        }
+
+        [Fact]
+        public void Install_Inventory7_UnderAChosenName_WithTheBlankBackup()
+        {
+            string p = Driver.NewWorkFolder();
+            List<string> said = new List<string>();
+            using (StandIn sql = new StandIn(661, "sa:Secret1:sysadmin"))
+            {
+                Run run = Driver.RunProgram(true, Backups(said, "btnDoBackup"),
+                    "INVENTORYCONTROL7", "SqlInstance=" + sql.Server, "SqlPassword=Secret1", "SqlDatabaseName=Stock1");
+
+                string sBackup = sql.Root + "\\Backup\\Stock1_73_Blank.bak";
+                Assert.Equal(WtLanguageStrings.LABEL_FINISH_OK, run.Instruction);
+                Assert.Contains(sBackup, said.Single());
+                Assert.True(File.Exists(sBackup.Replace('\\', '/')));
+                Assert.Contains(sql.Query("master", "sp_databases"), r => r.StartsWith("Stock1|"));
+                Assert.Equal(new[] { "7.3" }, sql.Query("Stock1", VERSION_QUERY));
+                Assert.Equal("OK", File.ReadAllText(Path.Combine(p, "ResultsForInstaller.log")).Trim());
+            }
+        }
+
+        [Fact]
+        public void Install_MobileAsset7Trial_RegistersTheDemoDatabaseInPelmeviaConfig()
+        {
+            Driver.NewWorkFolder();
+            using (StandIn sql = new StandIn(661, "sa:Secret1:sysadmin"))
+            {
+                Run run = Driver.RunProgram(true, Backups(new List<string>(), "btnSkipBackup"), "MOBILEASSET7",
+                    "SqlInstance=" + sql.Server, "SqlPassword=Secret1", "SqlDatabaseName=Assets1", "TrialDbScript=SampleCompany");
+
+                Assert.Equal(WtLanguageStrings.LABEL_FINISH_OK, run.Instruction);
+                Assert.Equal(new[] { "7.1" }, sql.Query("Assets1", VERSION_QUERY));
+                Assert.Equal(new[] { "Assets1|T|SampleCompany" },
+                    sql.Query("PelmeviaConfig", "select db_database_name, db_is_demo, db_description from application_databases"));
+            }
+        }
+
+        [Fact]
+        public void Upgrade_OlderDatabase_RaisesItsVersion_WithBackupsBeforeAndAfter()
+        {
+            Driver.NewWorkFolder();
+            List<string> said = new List<string>();
+            using (StandIn sql = new StandIn(661, "sa:Secret1:sysadmin"))
+            {
+                MakeDatabase(sql, "Stock2", "6.3.5");
+                Run run = Driver.RunProgram(true, Backups(said, "btnDoBackup"),
+                    "INVENTORYCONTROL7", "SqlInstance=" + sql.Server, "SqlPassword=Secret1", "SqlDatabaseName=Stock2");
+
+                Assert.Equal(WtLanguageStrings.LABEL_FINISH_OK, run.Instruction);
+                Assert.Equal(new[] { "7.3" }, sql.Query("Stock2", VERSION_QUERY));
+                string[] backups = Directory.GetFiles(Path.Combine(sql.Root, "Backup")).Select(Path.GetFileName).ToArray();
+                Assert.Single(backups, b => b.StartsWith("Stock2_73_PreConversion_"));
+                Assert.Single(backups, b => b.StartsWith("Stock2_73_PostConversion_"));
+                Assert.Equal(2, said.Count);
+            }
+        }
+
+        [Fact]
+        public void UpToDate_DatabaseAtTheNewestVersion_IsLeftAlone()
+        {
+            string p = Driver.NewWorkFolder();
+            List<string> said = new List<string>();
+            using (StandIn sql = new StandIn(661, "sa:Secret1:sysadmin"))
+            {
+                MakeDatabase(sql, "Stock3", "7.3");
+                Run run = Driver.RunProgram(true, Backups(said, "btnDoBackup"),
+                    "INVENTORYCONTROL7", "SqlInstance=" + sql.Server, "SqlPassword=Secret1", "SqlDatabaseName=Stock3");
+
+                Assert.Equal(WtLanguageStrings.LABEL_FINISH_DB_UP_TO_DATE, run.Instruction);
+                Assert.Empty(said);
+                Assert.False(File.Exists(Path.Combine(p, "Stock3_DatabaseScripts.log")));
+                Assert.Equal("OK", File.ReadAllText(Path.Combine(p, "ResultsForInstaller.log")).Trim());
+            }
+        }
+
+        [Fact]
+        public void Migrate_FromAnOlderInstance_DetachesThere_AttachesAndUpgradesHere()
+        {
+            Driver.NewWorkFolder();
+            using (StandIn source = new StandIn(655, "sa::sysadmin"))
+            using (StandIn target = new StandIn(661, "sa:Secret1:sysadmin"))
+            {
+                MakeDatabase(source, "PelmeviaTrackInventory", "6.3.5");
+                Run run = Driver.RunProgram(true, Backups(new List<string>(), "btnSkipBackup"), "INVENTORYCONTROL7",
+                    "SqlInstance=" + target.Server, "SqlPassword=Secret1", "AutoUpgradeFromInstance=" + source.Server);
+
+                Assert.Equal(WtLanguageStrings.LABEL_FINISH_OK, run.Instruction);
+                Assert.DoesNotContain(source.Query("master", "sp_databases"), r => r.StartsWith("PelmeviaTrackInventory|"));
+                Assert.True(File.Exists(Path.Combine(target.Root, "Data", "PelmeviaTrackInventory_Data.MDF")));
+                Assert.Equal(new[] { "7.3" }, target.Query("PelmeviaTrackInventory", VERSION_QUERY));
+            }
+        }
+
+        [Fact]
+        public void AccessCode_ProAssetInstallWithoutOne_AsksForIt_AndStoresIt()
+        {
+            Driver.NewWorkFolder();
+            bool bAsked = false;
+            Func<Form, bool> backups = Backups(new List<string>(), "btnSkipBackup");
+            using (StandIn sql = new StandIn(661, "sa:Secret1:sysadmin"))
+            {
+                Run run = Driver.RunProgram(true, f =>
+                {
+                    if (!(f is AskForPasswordDialog))
+                        return backups(f);
+                    bAsked = true;
+                    Driver.Get<TextBox>(f, "tbPassword").Text = "Code1";
+                    Driver.Get<TextBox>(f, "tbPasswordConfirm").Text = "Code1";
+                    Driver.Click(f, "btnOK");
+                    return true;
+                }, "MOBILEASSET7", "Edition=PRO", "SqlInstance=" + sql.Server, "SqlPassword=Secret1", "SqlDatabaseName=Assets2", "License1=SERIAL1");
+
+                Assert.True(bAsked);
+                Assert.Equal(WtLanguageStrings.LABEL_FINISH_OK, run.Instruction);
+                Assert.Equal(new[] { "Code1|SERIAL1|PRO" }, sql.Query("PelmeviaConfig", "select access_code, license1, app_type from applications where app_id = 1"));
+            }
+        }
+
+        [Fact]
+        public void Tools_GenerateNewScripts_ForAnAssetProduct_NumbersThemInRunOrder()
+        {
+            Driver.NewWorkFolder();
+            string sFolder = Driver.NewFolder();
+            using (StandIn sql = new StandIn(661, "sa:Secret1:sysadmin"))
+            {
+                Run run = Driver.RunProgram(false, f =>
+                {
+                    if (f is MainForm && f.Visible && Application.OpenForms.Count == 1)
+                    {
+                        ToolStripMenuItem item = Driver.Get<ToolStripMenuItem>(f, "tsmiGenerateNewScripts");
+                        f.BeginInvoke((MethodInvoker)delegate { item.PerformClick(); });
+                        return true;
+                    }
+                    FieldInfo owner = f.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic);
+                    if (owner == null || !(owner.GetValue(f) is FolderBrowserDialog))
+                        return false;
+                    ((FolderBrowserDialog)owner.GetValue(f)).SelectedPath = sFolder;
+                    Driver.Answer(f, "OK");
+                    return true;
+                }, "MOBILEASSET7", "SqlInstance=" + sql.Server, "SqlPassword=Secret1", "SqlDatabaseName=Assets3");
+
+                string[] numbered = Directory.GetFiles(sFolder).Select(Path.GetFileName).Where(n => char.IsDigit(n[0]))
+                    .OrderBy(n => int.Parse(n.Substring(0, n.IndexOf('_')))).ToArray();
+                Assert.Equal(13, numbered.Length);
+                Assert.Equal("1_New_CreatePelmeviaConfig.sql", numbered[0]);
+                Assert.Equal("13_New_SetDefaultDatabase.sql", numbered[12]);
+                Assert.Contains("USE [Assets3]", File.ReadAllText(Path.Combine(sFolder, "3_New_CreateAssetTables.sql")));
+                Assert.Contains("db_database_name='Assets3'", File.ReadAllText(Path.Combine(sFolder, numbered[12])));
+                Assert.Equal(new[] { string.Format(WtLanguageStrings.MSG_SCRIPTS_GENERATED_OK, sFolder) }, run.Shown);
+            }
+        }
+    }
+}
