@@ -115,15 +115,25 @@ namespace Backend.Tests
             return p;
         }
 
+        /// <summary>A private field of o, declared in its class or a base class.</summary>
         public static T Get<T>(object o, string sField)
         {
-            return (T)o.GetType().GetField(sField, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+            Type t = o.GetType();
+            while (t.GetField(sField, BindingFlags.Instance | BindingFlags.NonPublic) == null)
+                t = t.BaseType;
+            return (T)t.GetField(sField, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
         }
 
         /// <summary>Clicks a button of a form once the current event is done.</summary>
         public static void Click(Form f, string sButton)
         {
-            Button b = Get<Button>(f, sButton);
+            Click(f, f, sButton);
+        }
+
+        /// <summary>Clicks a button that holder keeps for the window f.</summary>
+        public static void Click(Form f, object holder, string sButton)
+        {
+            Button b = Get<Button>(holder, sButton);
             f.BeginInvoke((MethodInvoker)delegate { b.PerformClick(); });
         }
 
@@ -162,6 +172,13 @@ namespace Backend.Tests
             f.BeginInvoke((MethodInvoker)delegate { b.PerformClick(); });
         }
 
+        /// <summary>The common dialog (folder, save) that a window shows, or null for another window.</summary>
+        public static CommonDialog DialogOf(Form f)
+        {
+            FieldInfo fi = f.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic);
+            return fi == null ? null : fi.GetValue(f) as CommonDialog;
+        }
+
         /// <summary>Fills ProvideInfo and presses OK.</summary>
         public static void Login(Form f, string sServer, string sLogin, string sPassword)
         {
@@ -181,10 +198,14 @@ namespace Backend.Tests
         {
             Run run = new Run();
             HashSet<Form> handled = new HashSet<Form>();
+            DateTime giveUp = DateTime.Now.AddMinutes(3);
             Timer timer = new Timer();
             timer.Interval = 100;
             timer.Tick += delegate
             {
+                // A window nobody answers would hold the test run forever.
+                if (DateTime.Now > giveUp)
+                    Application.Exit();
                 List<Form> forms = Application.OpenForms.Cast<Form>().ToList();
                 foreach (Form f in forms.Where(x => !handled.Contains(x)))
                 {

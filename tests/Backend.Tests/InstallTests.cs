@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Pelmevia.DBInstaller;
 using Pelmevia.Resources;
@@ -15,15 +14,25 @@ namespace Backend.Tests
     {
         private const string VERSION_QUERY = "select option_value from app_options where code = '101'";
 
-        /// <summary>Answers the backup dialog with the button, recording what it said.</summary>
-        private static Func<Form, bool> Backups(List<string> said, string sButton)
+        /// <summary>
+        /// Answers each backup dialog with the next button (the last one repeats), recording what it
+        /// said; the save dialog that "another location" opens gets sSaveAs.
+        /// </summary>
+        private static Func<Form, bool> Backups(List<string> said, string sSaveAs, params string[] buttons)
         {
             return f =>
             {
+                SaveFileDialog save = Driver.DialogOf(f) as SaveFileDialog;
+                if (save != null)
+                {
+                    Driver.Get<ComboBox>(save, "fileNameComboBox").Text = sSaveAs;
+                    Driver.Click(f, save, "openSaveButton");
+                    return true;
+                }
                 if (!(f is BackupDialog))
                     return false;
                 said.Add(Driver.Get<RichTextBox>(f, "lblInstructions").Text);
-                Driver.Click(f, sButton);
+                Driver.Click(f, buttons[Math.Min(said.Count, buttons.Length) - 1]);
                 return true;
             };
         }
@@ -42,7 +51,7 @@ namespace Backend.Tests
             List<string> said = new List<string>();
             using (StandIn sql = new StandIn(661, "sa:Secret1:sysadmin"))
             {
-                Run run = Driver.RunProgram(true, Backups(said, "btnDoBackup"),
+                Run run = Driver.RunProgram(true, Backups(said, null, "btnDoBackup"),
                     "INVENTORYCONTROL7", "SqlInstance=" + sql.Server, "SqlPassword=Secret1", "SqlDatabaseName=Stock1");
 
                 string sBackup = sql.Root + "\\Backup\\Stock1_73_Blank.bak";
@@ -61,7 +70,7 @@ namespace Backend.Tests
             Driver.NewWorkFolder();
             using (StandIn sql = new StandIn(661, "sa:Secret1:sysadmin"))
             {
-                Run run = Driver.RunProgram(true, Backups(new List<string>(), "btnSkipBackup"), "MOBILEASSET7",
+                Run run = Driver.RunProgram(true, Backups(new List<string>(), null, "btnSkipBackup"), "MOBILEASSET7",
                     "SqlInstance=" + sql.Server, "SqlPassword=Secret1", "SqlDatabaseName=Assets1", "TrialDbScript=SampleCompany");
 
                 Assert.Equal(WtLanguageStrings.LABEL_FINISH_OK, run.Instruction);
@@ -76,18 +85,20 @@ namespace Backend.Tests
         {
             Driver.NewWorkFolder();
             List<string> said = new List<string>();
+            string sElsewhere = Path.Combine(Driver.NewFolder(), "Stock2_after.bak");
             using (StandIn sql = new StandIn(661, "sa:Secret1:sysadmin"))
             {
                 MakeDatabase(sql, "Stock2", "6.3.5");
-                Run run = Driver.RunProgram(true, Backups(said, "btnDoBackup"),
+                Run run = Driver.RunProgram(true, Backups(said, sElsewhere, "btnDoBackup", "btnSelectLocation"),
                     "INVENTORYCONTROL7", "SqlInstance=" + sql.Server, "SqlPassword=Secret1", "SqlDatabaseName=Stock2");
 
                 Assert.Equal(WtLanguageStrings.LABEL_FINISH_OK, run.Instruction);
                 Assert.Equal(new[] { "7.3" }, sql.Query("Stock2", VERSION_QUERY));
+                Assert.Contains("Stock2_73_PreConversion_", said[0]);
+                Assert.Contains("Stock2_73_PostConversion_", said[1]);
                 string[] backups = Directory.GetFiles(Path.Combine(sql.Root, "Backup")).Select(Path.GetFileName).ToArray();
                 Assert.Single(backups, b => b.StartsWith("Stock2_73_PreConversion_"));
-                Assert.Single(backups, b => b.StartsWith("Stock2_73_PostConversion_"));
-                Assert.Equal(2, said.Count);
+                Assert.True(File.Exists(sElsewhere));
             }
         }
 
@@ -99,7 +110,7 @@ namespace Backend.Tests
             using (StandIn sql = new StandIn(661, "sa:Secret1:sysadmin"))
             {
                 MakeDatabase(sql, "Stock3", "7.3");
-                Run run = Driver.RunProgram(true, Backups(said, "btnDoBackup"),
+                Run run = Driver.RunProgram(true, Backups(said, null, "btnDoBackup"),
                     "INVENTORYCONTROL7", "SqlInstance=" + sql.Server, "SqlPassword=Secret1", "SqlDatabaseName=Stock3");
 
                 Assert.Equal(WtLanguageStrings.LABEL_FINISH_DB_UP_TO_DATE, run.Instruction);
@@ -117,7 +128,7 @@ namespace Backend.Tests
             using (StandIn target = new StandIn(661, "sa:Secret1:sysadmin"))
             {
                 MakeDatabase(source, "PelmeviaTrackInventory", "6.3.5");
-                Run run = Driver.RunProgram(true, Backups(new List<string>(), "btnSkipBackup"), "INVENTORYCONTROL7",
+                Run run = Driver.RunProgram(true, Backups(new List<string>(), null, "btnSkipBackup"), "INVENTORYCONTROL7",
                     "SqlInstance=" + target.Server, "SqlPassword=Secret1", "AutoUpgradeFromInstance=" + source.Server);
 
                 Assert.Equal(WtLanguageStrings.LABEL_FINISH_OK, run.Instruction);
@@ -132,7 +143,7 @@ namespace Backend.Tests
         {
             Driver.NewWorkFolder();
             bool bAsked = false;
-            Func<Form, bool> backups = Backups(new List<string>(), "btnSkipBackup");
+            Func<Form, bool> backups = Backups(new List<string>(), null, "btnSkipBackup");
             using (StandIn sql = new StandIn(661, "sa:Secret1:sysadmin"))
             {
                 Run run = Driver.RunProgram(true, f =>
@@ -167,10 +178,10 @@ namespace Backend.Tests
                         f.BeginInvoke((MethodInvoker)delegate { item.PerformClick(); });
                         return true;
                     }
-                    FieldInfo owner = f.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic);
-                    if (owner == null || !(owner.GetValue(f) is FolderBrowserDialog))
+                    FolderBrowserDialog folder = Driver.DialogOf(f) as FolderBrowserDialog;
+                    if (folder == null)
                         return false;
-                    ((FolderBrowserDialog)owner.GetValue(f)).SelectedPath = sFolder;
+                    folder.SelectedPath = sFolder;
                     Driver.Answer(f, "OK");
                     return true;
                 }, "MOBILEASSET7", "SqlInstance=" + sql.Server, "SqlPassword=Secret1", "SqlDatabaseName=Assets3");
