@@ -179,15 +179,6 @@ namespace Backend.Tests
             return fi == null ? null : fi.GetValue(f) as CommonDialog;
         }
 
-        /// <summary>Fills ProvideInfo and presses OK.</summary>
-        public static void Login(Form f, string sServer, string sLogin, string sPassword)
-        {
-            Get<ComboBox>(f, "cbInstance").Text = sServer;
-            Get<TextBox>(f, "tbLogin").Text = sLogin;
-            Get<TextBox>(f, "tbPassword").Text = sPassword;
-            Click(f, "btnNext");
-        }
-
         /// <summary>
         /// Runs Program.Main with the arguments. Each tick, every open window not yet handled goes
         /// to answer first (true: handled). Left alone, the installer's window presses Next once on
