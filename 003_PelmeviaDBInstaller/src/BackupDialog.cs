@@ -4,8 +4,8 @@
  * a new dialog, sets the title, the instruction text and sometimes the button captions, shows it
  * modally and then disposes it. The three button handlers store Yes, No or Cancel in the static
  * Result property before closing, and Show returns that property once ShowDialog comes back.
- * Result is static and is never reset before showing, so closing the window any other way returns
- * whatever an earlier button press left there.
+ * Result is static; each new dialog resets it to Cancel, so closing the window any other way
+ * skips the backup instead of returning an earlier choice.
  */
 using System;
 using System.Windows.Forms;
@@ -21,11 +21,13 @@ namespace Pelmevia.DBInstaller
 	public partial class BackupDialog : Form
 	{
 		/// <summary>
-		/// Only the designer controls are laid out here. Callers normally go through a Show
-		/// overload, which fills in the text before the dialog is displayed.
+		/// Only the designer controls are laid out here, and Result starts as Cancel. Callers
+		/// normally go through a Show overload, which fills in the text before the dialog is
+		/// displayed.
 		/// </summary>
 		public BackupDialog()
 		{	InitializeComponent();
+			Result = DialogResult.Cancel;
 		}
 
 		/// <summary>
@@ -79,7 +81,7 @@ namespace Pelmevia.DBInstaller
 				// the character it matches, and assigning an empty SelectedText deletes that
 				// selection. For "Back up [SQL1] now", "[" is found at 8 and removed, then "]" is
 				// found at 12 and removed, leaving "Back up SQL1 now" before the span between
-				// those positions is restyled.
+				// those positions is restyled. Text without both brackets is shown as it is.
 				dlg.Text = sTitle;
 				// Set the instructions
 				dlg.lblInstructions.Text = sInstructions;
@@ -91,11 +93,13 @@ namespace Pelmevia.DBInstaller
 				int nEndBracket = dlg.lblInstructions.Find("]", RichTextBoxFinds.MatchCase);
 				// Remove the bracket
 				dlg.lblInstructions.SelectedText = "";
-				// Select the text between
-				dlg.lblInstructions.Select(nStartBracket - 1, nEndBracket - (nStartBracket - 1));
-				// change it's look
-				dlg.lblInstructions.SelectionFont = new Font("Courier New", 10, FontStyle.Bold);
-				dlg.lblInstructions.SelectionColor = Color.Blue;
+				if (nStartBracket >= 0 && nEndBracket >= 0)
+				{	// Select the text between
+					dlg.lblInstructions.Select(nStartBracket, nEndBracket - nStartBracket);
+					// change it's look
+					dlg.lblInstructions.SelectionFont = new Font("Courier New", 10, FontStyle.Bold);
+					dlg.lblInstructions.SelectionColor = Color.Blue;
+				}
 			}
 			catch (Exception e)
 			{	MessageBox.Show(e.ToString()); }

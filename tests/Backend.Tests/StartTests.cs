@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Pelmevia.DBInstaller;
 using Pelmevia.Resources;
@@ -7,7 +8,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    /// <summary>Starting the installer, and the access-code dialog, with no server.</summary>
+    /// <summary>Starting the installer, and the access-code and backup dialogs, with no server.</summary>
     public class StartTests
     {
         [Fact]
@@ -64,6 +65,36 @@ namespace Backend.Tests
                 Assert.Equal(DialogResult.OK, dlg.DialogResult);
                 Assert.Equal("Code1", dlg.Password);
             }
+        }
+
+        [Fact]
+        public void BackupDialog_ShowsTextWithoutBrackets_AndItsCloseBoxSkipsAfterAnEarlierBackup()
+        {
+            WtResourceInternal.InitializeResources();
+            List<string> shown = new List<string>();
+            HashSet<Form> handled = new HashSet<Form>();
+            bool bCloseBox = false;
+            using (Timer messages = Driver.AnswerMessageBoxes(shown))
+            using (Timer timer = new Timer())
+            {
+                timer.Interval = 100;
+                timer.Tick += delegate
+                {
+                    foreach (BackupDialog dlg in Application.OpenForms.OfType<BackupDialog>().Where(handled.Add).ToList())
+                    {
+                        if (bCloseBox)
+                            dlg.BeginInvoke((MethodInvoker)dlg.Close);
+                        else
+                            Driver.Click(dlg, "btnDoBackup");
+                    }
+                };
+                timer.Start();
+
+                Assert.Equal(DialogResult.Yes, BackupDialog.Show("Back up the database now?", "Backup"));
+                bCloseBox = true;
+                Assert.Equal(DialogResult.Cancel, BackupDialog.Show("Back up to [C:\\Backup] now?", "Backup"));
+            }
+            Assert.Empty(shown);
         }
     }
 }
