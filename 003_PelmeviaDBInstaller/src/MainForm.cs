@@ -1635,8 +1635,9 @@ namespace Pelmevia.DBInstaller
 
         /// <summary>
         /// Starts the helper with the .wql file name as its only argument, without a window, and
-        /// blocks until it exits. Results are read afterwards only from the log file named in the
-        /// .wql. The exit code is not checked.
+        /// blocks until it exits. The .wql, which holds the login's password, is then deleted.
+        /// Results are read afterwards only from the log file named in the .wql. The exit code is
+        /// not checked.
         /// </summary>
         private void ExecuteFile(string sProgram, string sParameter)
         {
@@ -1653,6 +1654,7 @@ namespace Pelmevia.DBInstaller
 
             process = Process.Start(startInfo);
             process.WaitForExit();
+            File.Delete(sParameter);
         }
 
         /// <summary>

@@ -61,6 +61,7 @@ namespace Backend.Tests
                 Assert.Contains(sql.Query("master", "sp_databases"), r => r.StartsWith("Stock1|"));
                 Assert.Equal(new[] { "7.3" }, sql.Query("Stock1", VERSION_QUERY));
                 Assert.Equal("OK", File.ReadAllText(Path.Combine(p, "ResultsForInstaller.log")).Trim());
+                Assert.Empty(Directory.GetFiles(p, "*.wql"));
             }
         }
 
