@@ -2744,7 +2744,7 @@ namespace Pelmevia.DBInstaller
                 {
                     StreamWriter sw1 = new StreamWriter(sDBName + "_GetMdfLdfFile.wql", false, System.Text.Encoding.GetEncoding(437));
                     sw1.WriteLine("[Connection]");
-                    if (m_DB_To.InstanceName == DB_LOCAL)
+                    if (db.InstanceName == DB_LOCAL)
                     {
                         if (db.nVersion == 8 || db.nVersion == 10)
                             sw1.WriteLine("server=" + DB_LOCAL);
@@ -3329,9 +3329,9 @@ namespace Pelmevia.DBInstaller
 
         /// <summary>
         /// Attaches db.MdfFile and db.LdfFile under db.DatabaseName when no database of that name
-        /// exists. Success requires the log, after 'Execute:', to contain both the server's message
-        /// about converting this database and an upgrade-step message. Passwords are tried in order
-        /// until one run shows both.
+        /// exists, then lists the databases in the same run. Success means the name followed by '|'
+        /// appears after the 'DATABASE_NAME|' header, whether or not the server converted the files.
+        /// Passwords are tried in order until one run shows the database.
         /// </summary>
         private bool AttachDatabase(PelmeviaDBInfo db)
         {
@@ -3376,6 +3376,8 @@ namespace Pelmevia.DBInstaller
                     sw1.WriteLine("exec sp_attach_db '" + SqlEscape(db.DatabaseName) + "','" + SqlEscape(db.MdfFile) + "','" + SqlEscape(db.LdfFile) + "'");
                     sw1.WriteLine("END");
                     sw1.WriteLine("GO");
+                    sw1.WriteLine("exec sp_databases");
+                    sw1.WriteLine("GO");
                     sw1.WriteLine("[end script]");
                     sw1.WriteLine("");
                     sw1.Flush();
@@ -3384,8 +3386,7 @@ namespace Pelmevia.DBInstaller
                     // Execute script to get database name
                     ExecuteFile(WT_SQL_TOOLS_EXE, db.DatabaseName + "_AttachDB.wql");
 
-                    bResult = ( FindInFile(db.DatabaseName + "_AttachDB.log", "Execute:", "Converting database '" + db.DatabaseName) &&
-                                FindInFile(db.DatabaseName + "_AttachDB.log", "Execute:", "running the upgrade step from version") );
+                    bResult = FindInFile(db.DatabaseName + "_AttachDB.log", "DATABASE_NAME|", db.DatabaseName + '|');
                     if (bResult)
                         break;
                 }

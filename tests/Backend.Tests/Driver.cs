@@ -26,9 +26,13 @@ namespace Backend.Tests
         public string Root;
         private string m_sSaPassword;
 
-        public StandIn(int nVersion, params string[] logins)
+        public StandIn(int nVersion, params string[] logins) : this(s_nNextPort++, nVersion, logins)
         {
-            int nPort = s_nNextPort++;
+        }
+
+        /// <summary>An instance on a port of the test's choosing, e.g. 1433, which "(local)" reaches.</summary>
+        public StandIn(int nPort, int nVersion, params string[] logins)
+        {
             m_sSaPassword = logins[0].Split(':')[1];
             Server = "127.0.0.1," + nPort;
             Root = Path.Combine(Driver.NewFolder(), "MSSQL");

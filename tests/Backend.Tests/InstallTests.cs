@@ -121,16 +121,20 @@ namespace Backend.Tests
             }
         }
 
-        [Fact]
-        public void Migrate_FromAnOlderInstance_DetachesThere_AttachesAndUpgradesHere()
+        /// <summary>From an older server, from one of the same version, and to the "(local)" instance.</summary>
+        [Theory]
+        [InlineData(655, false)]
+        [InlineData(661, false)]
+        [InlineData(655, true)]
+        public void Migrate_FromAnotherInstance_DetachesThere_AttachesAndUpgradesHere(int nSourceVersion, bool bLocalTarget)
         {
             Driver.NewWorkFolder();
-            using (StandIn source = new StandIn(655, "sa::sysadmin"))
-            using (StandIn target = new StandIn(661, "sa:Secret1:sysadmin"))
+            using (StandIn source = new StandIn(nSourceVersion, "sa::sysadmin"))
+            using (StandIn target = bLocalTarget ? new StandIn(1433, 661, "sa:Secret1:sysadmin") : new StandIn(661, "sa:Secret1:sysadmin"))
             {
                 MakeDatabase(source, "PelmeviaTrackInventory", "6.3.5");
                 Run run = Driver.RunProgram(true, Backups(new List<string>(), null, "btnSkipBackup"), "INVENTORYCONTROL7",
-                    "SqlInstance=" + target.Server, "SqlPassword=Secret1", "AutoUpgradeFromInstance=" + source.Server);
+                    "SqlInstance=" + (bLocalTarget ? "(local)" : target.Server), "SqlPassword=Secret1", "AutoUpgradeFromInstance=" + source.Server);
 
                 Assert.Equal(WtLanguageStrings.LABEL_FINISH_OK, run.Instruction);
                 Assert.DoesNotContain(source.Query("master", "sp_databases"), r => r.StartsWith("PelmeviaTrackInventory|"));
