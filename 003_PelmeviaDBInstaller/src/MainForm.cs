@@ -1277,8 +1277,9 @@ namespace Pelmevia.DBInstaller
                 m_DB_From.bFound = true;
                 m_DB_From.DatabaseName = this.GetDatabaseNameForProduct();
 
-                // Records whether that first source login works. If it does, the source database
-                // is looked up. If not, the user gets dialog tries to supply working credentials.
+                // Records whether that first source login works. If not, the user gets dialog
+                // tries to supply working credentials. Either way the source database is then
+                // looked up.
                 bool bBlank = false;
                 for (int i = m_DB_From.saPassword.Count - 1; i >= 0; i--)
                 {
@@ -1352,11 +1353,13 @@ namespace Pelmevia.DBInstaller
                         DisplayFinalScreen();
                         return;
                     }
+                    m_DB_From.bFound = this.FindDB( m_DB_From );
                 }
                 else
                 {
-                    // Replaces the forced bFound with the real lookup result. That result decides
-                    // below between migration and a fresh install.
+                    // Replaces the forced bFound with the real lookup result, as above for a login
+                    // from the dialog. That result decides below between migration and a fresh
+                    // install.
                     m_DB_From.bFound = this.FindDB( m_DB_From );
                 }
             }

@@ -144,6 +144,28 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void Migrate_SourceLoginFromTheDialog_WithoutTheDatabaseThere_InstallsNew()
+        {
+            Driver.NewWorkFolder();
+            Func<Form, bool> backups = Backups(new List<string>(), null, "btnSkipBackup");
+            using (StandIn source = new StandIn(655, "sa:Secret3:sysadmin"))
+            using (StandIn target = new StandIn(661, "sa:Secret1:sysadmin"))
+            {
+                Run run = Driver.RunProgram(true, f =>
+                {
+                    if (!(f is ProvideInfo))
+                        return backups(f);
+                    Driver.Get<TextBox>(f, "tbPassword").Text = "Secret3";
+                    Driver.Click(f, "btnNext");
+                    return true;
+                }, "INVENTORYCONTROL7", "SqlInstance=" + target.Server, "SqlPassword=Secret1", "AutoUpgradeFromInstance=" + source.Server);
+
+                Assert.Equal(WtLanguageStrings.LABEL_FINISH_OK, run.Instruction);
+                Assert.Equal(new[] { "7.3" }, target.Query("PelmeviaTrackInventory", VERSION_QUERY));
+            }
+        }
+
+        [Fact]
         public void AccessCode_ProAssetInstallWithoutOne_AsksForIt_AndStoresIt()
         {
             Driver.NewWorkFolder();
