@@ -2183,8 +2183,8 @@ namespace Pelmevia.DBInstaller
         }
 
         /// <summary>
-        /// Default database name per product; the web products fall through to the inventory name.
-        /// It is also the text replaced in staged and exported scripts.
+        /// Default database name per product; the inventory web product falls through to the
+        /// inventory name. It is also the text replaced in staged and exported scripts.
         /// </summary>
         private string GetDatabaseNameForProduct()
         {
@@ -2197,6 +2197,7 @@ namespace Pelmevia.DBInstaller
                     return DB_NAME_INVENTORY;
                 case Products.MOBILEASSET:
                 case Products.NESTASSET:
+                case Products.ASSETWEB:
                 case Products.MOBILEASSET7:
                 case Products.MOBILEASSET7EDU:
                     return DB_NAME_ASSET;

@@ -190,8 +190,10 @@ namespace Backend.Tests
             }
         }
 
-        [Fact]
-        public void Tools_GenerateNewScripts_ForAnAssetProduct_NumbersThemInRunOrder()
+        [Theory]
+        [InlineData("MOBILEASSET7", 13)]
+        [InlineData("ASSETWEB", 9)]
+        public void Tools_GenerateNewScripts_ForAnAssetProduct_NumbersThemInRunOrder(string sProduct, int nScripts)
         {
             Driver.NewWorkFolder();
             string sFolder = Driver.NewFolder();
@@ -211,15 +213,15 @@ namespace Backend.Tests
                     folder.SelectedPath = sFolder;
                     Driver.Answer(f, "OK");
                     return true;
-                }, "MOBILEASSET7", "SqlInstance=" + sql.Server, "SqlPassword=Secret1", "SqlDatabaseName=Assets3");
+                }, sProduct, "SqlInstance=" + sql.Server, "SqlPassword=Secret1", "SqlDatabaseName=Assets3");
 
                 string[] numbered = Directory.GetFiles(sFolder).Select(Path.GetFileName).Where(n => char.IsDigit(n[0]))
                     .OrderBy(n => int.Parse(n.Substring(0, n.IndexOf('_')))).ToArray();
-                Assert.Equal(13, numbered.Length);
+                Assert.Equal(nScripts, numbered.Length);
                 Assert.Equal("1_New_CreatePelmeviaConfig.sql", numbered[0]);
-                Assert.Equal("13_New_SetDefaultDatabase.sql", numbered[12]);
+                Assert.Equal(nScripts + "_New_SetDefaultDatabase.sql", numbered[nScripts - 1]);
                 Assert.Contains("USE [Assets3]", File.ReadAllText(Path.Combine(sFolder, "3_New_CreateAssetTables.sql")));
-                Assert.Contains("db_database_name='Assets3'", File.ReadAllText(Path.Combine(sFolder, numbered[12])));
+                Assert.Contains("db_database_name='Assets3'", File.ReadAllText(Path.Combine(sFolder, numbered[nScripts - 1])));
                 Assert.Equal(new[] { string.Format(WtLanguageStrings.MSG_SCRIPTS_GENERATED_OK, sFolder) }, run.Shown);
             }
         }
