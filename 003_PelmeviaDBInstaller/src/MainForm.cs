@@ -946,7 +946,7 @@ namespace Pelmevia.DBInstaller
                             m_DB_To.bFound = true;
 
                             // Tests only the first entry of the new credentials. A login that
-                            // works but lacks sysadmin rights sends the wizard to the final screen
+                            // works but lacks sysadmin rights ends the wizard on the final screen
                             // with an error.
                             if (TestServerLogin(m_DB_To, 0, false) == true)
                             {
@@ -955,6 +955,7 @@ namespace Pelmevia.DBInstaller
                                     m_nCurrentStep = FINAL_STEP;
                                     m_lstErrors.Add("The credentials supplied for the database do not have SysAdmin rights.\n\nInstaller Terminating");
                                     DisplayFinalScreen();
+                                    return;
                                 }
                             }
                         }
@@ -1047,6 +1048,7 @@ namespace Pelmevia.DBInstaller
                     isSysAdmin = reader.GetInt32(0);
                 }
                 reader.Close();
+                connection.Close();
             }
             catch (Exception e)
             {
@@ -2926,7 +2928,7 @@ namespace Pelmevia.DBInstaller
 
         /// <summary>
         /// Names the backup from the versioned database name, a pre- or post-conversion tag and a
-        /// twelve-digit 'yyyyMMddhhmm' timestamp. Example: an inventory 7 target gives
+        /// twelve-digit 'yyyyMMddHHmm' timestamp. Example: an inventory 7 target gives
         /// 'PelmeviaTrackInventory_73_PreConversion_' followed by the timestamp and '.bak'.
         /// </summary>
         private bool BackupDatabase(PelmeviaDBInfo db, bool bPreConversion)
@@ -2940,7 +2942,7 @@ namespace Pelmevia.DBInstaller
             string bkpName = this.GetDatabaseNameWithVersionForProduct(db.DatabaseName) + sDbVersion;
 
             DateTime dt = DateTime.Now;
-            bkpName += dt.ToString("yyyyMMddhhmm") + ".bak";
+            bkpName += dt.ToString("yyyyMMddHHmm") + ".bak";
 
             return BackupDatabase(db, bkpName);
         }
@@ -2948,8 +2950,9 @@ namespace Pelmevia.DBInstaller
         /// <summary>
         /// Backs up db to a file agreed with the user and reports whether the helper's log confirms
         /// completion. The instance's backup folder, or the current directory when none is found,
-        /// is offered first. 'No' opens a save dialog, and 'Cancel' skips the backup but still
-        /// returns true. Passwords are tried in list order until one run reports success.
+        /// is offered first. 'No' opens a save dialog, whose cancel keeps the offered file, and
+        /// 'Cancel' skips the backup but still returns true. Passwords are tried in list order
+        /// until one run reports success.
         /// </summary>
         private bool BackupDatabase(PelmeviaDBInfo db, string sBackupName)
         {
@@ -2984,6 +2987,8 @@ namespace Pelmevia.DBInstaller
                     {
                         p = dlg.FileName;
                     }
+                    else
+                        p += sBackupName;
 
                     // The save dialog can change the process's current directory; it is restored
                     // because every .wql and log path is relative to it.

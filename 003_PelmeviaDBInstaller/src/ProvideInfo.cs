@@ -215,5 +215,16 @@ namespace Pelmevia.DBInstaller
         {
             Close();
         }
+
+        /// <summary>
+        /// However the dialog closes, the connection to master is closed with it; the next OK
+        /// opens a new one.
+        /// </summary>
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            if (m_Connection != null)
+                m_Connection.Close();
+            base.OnFormClosed(e);
+        }
 	}
 }
