@@ -57,7 +57,7 @@ namespace BravaZo
             // 
             this.dtHoursMinutes.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.dtHoursMinutes.CustomFormat = "h \'hrs\' m \'min\'";
+            this.dtHoursMinutes.CustomFormat = "H \'hrs\' m \'min\'";
             this.dtHoursMinutes.Format = System.Windows.Forms.DateTimePickerFormat.Custom;
             this.dtHoursMinutes.Location = new System.Drawing.Point(70, 0);
             this.dtHoursMinutes.MinimumSize = new System.Drawing.Size(90, 20);

@@ -116,9 +116,8 @@ namespace BravaZo
             }
             catch (Exception exc)
             {
-                // The rethrown exception carries the caught exception's InnerException as its
-                // inner exception, not the caught exception itself.
-                Exception e = new Exception("Days Hours Minutes Control SetValue(int,int,int) exception.", exc.InnerException);
+                // The rethrown exception carries the caught exception as its inner exception.
+                Exception e = new Exception("Days Hours Minutes Control SetValue(int,int,int) exception.", exc);
                 throw e;
             } // end try/catch
         } // end SetValue
@@ -157,7 +156,7 @@ namespace BravaZo
             }
             catch (Exception exc)
             {
-                Exception e = new Exception("Days Hours Minutes Control SetValue(int) exception.", exc.InnerException);
+                Exception e = new Exception("Days Hours Minutes Control SetValue(int) exception.", exc);
                 throw e;
             } // end try/catch
         } // end SetValue
@@ -183,7 +182,7 @@ namespace BravaZo
             }
             catch (Exception exc)
             {
-                Exception e = new Exception("Days Hours Minutes Control SetValue(DateTime) exception.", exc.InnerException);
+                Exception e = new Exception("Days Hours Minutes Control SetValue(DateTime) exception.", exc);
                 throw e;
             } // end try/catch
         } // end SetValue
@@ -340,9 +339,9 @@ namespace BravaZo
                 // An empty result, e.g. a cleared box, becomes 0 days.
                 if (sFixed.Length > 0)
                 {
-                    // A digit string too long for Int32 makes this call throw, and the catch below
-                    // rethrows it.
-                    nValue = Convert.ToInt32(sFixed);
+                    // A digit string too long for Int32 leaves 0, so it is reset like other counts
+                    // above 9999999.
+                    Int32.TryParse(sFixed, out nValue);
                 }
                 if (nValue <= 9999999)
                 {
@@ -357,7 +356,7 @@ namespace BravaZo
             }
             catch (Exception exc)
             {
-                throw new Exception("Days Hours Minutes Control Exception tbDays_Leave", exc.InnerException);
+                throw new Exception("Days Hours Minutes Control Exception tbDays_Leave", exc);
             }
         }
         // when the hours and minutes changes, it refreshes

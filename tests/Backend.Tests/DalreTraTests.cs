@@ -39,14 +39,18 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void DaysBox_KeepsOnlyDigitsOnLeave()
+        public void DaysBox_KeepsOnlyDigitsOnLeave_AndResetsACountTooLongForInt32()
         {
             WithLoadedControl((dalreTra, tbDays) =>
             {
+                MethodInfo leave = typeof(DalreTra).GetMethod("tbDays_Leave", BindingFlags.Instance | BindingFlags.NonPublic);
                 tbDays.Text = "12 days";
-                typeof(DalreTra).GetMethod("tbDays_Leave", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(dalreTra, new object[] { tbDays, EventArgs.Empty });
+                leave.Invoke(dalreTra, new object[] { tbDays, EventArgs.Empty });
                 Assert.Equal(12, dalreTra.GetDays());
+
+                tbDays.Text = "12345678901 days";
+                leave.Invoke(dalreTra, new object[] { tbDays, EventArgs.Empty });
+                Assert.Equal(0, dalreTra.GetDays());
             });
         }
     }
