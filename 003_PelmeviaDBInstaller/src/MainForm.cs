@@ -1355,15 +1355,11 @@ namespace Pelmevia.DBInstaller
                         DisplayFinalScreen();
                         return;
                     }
-                    m_DB_From.bFound = this.FindDB( m_DB_From );
                 }
-                else
-                {
-                    // Replaces the forced bFound with the real lookup result, as above for a login
-                    // from the dialog. That result decides below between migration and a fresh
-                    // install.
-                    m_DB_From.bFound = this.FindDB( m_DB_From );
-                }
+
+                // Replaces the forced bFound with the real lookup result. That result decides
+                // below between migration and a fresh install.
+                m_DB_From.bFound = this.FindDB( m_DB_From );
             }
 
             // Managed upgrade outcome. An existing target is upgraded or left as it is. Otherwise
