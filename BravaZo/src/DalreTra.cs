@@ -117,8 +117,7 @@ namespace BravaZo
             catch (Exception exc)
             {
                 // The rethrown exception carries the caught exception as its inner exception.
-                Exception e = new Exception("Days Hours Minutes Control SetValue(int,int,int) exception.", exc);
-                throw e;
+                throw new Exception("Days Hours Minutes Control SetValue(int,int,int) exception.", exc);
             } // end try/catch
         } // end SetValue
 
@@ -156,8 +155,7 @@ namespace BravaZo
             }
             catch (Exception exc)
             {
-                Exception e = new Exception("Days Hours Minutes Control SetValue(int) exception.", exc);
-                throw e;
+                throw new Exception("Days Hours Minutes Control SetValue(int) exception.", exc);
             } // end try/catch
         } // end SetValue
 
@@ -182,8 +180,7 @@ namespace BravaZo
             }
             catch (Exception exc)
             {
-                Exception e = new Exception("Days Hours Minutes Control SetValue(DateTime) exception.", exc);
-                throw e;
+                throw new Exception("Days Hours Minutes Control SetValue(DateTime) exception.", exc);
             } // end try/catch
         } // end SetValue
 
