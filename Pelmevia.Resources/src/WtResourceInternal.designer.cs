@@ -7,13 +7,13 @@ namespace Pelmevia.Resources {
     
     public class WtResourceInternal {
 	    public static string m_sNullResources = "** Language strings not initialized";
-	    public static ResourceManager rmResx = new ResourceManager("PelmeviaDbInstallerResources.PelmeviaResources", (new WtLanguageStrings()).GetType().Assembly);
+	    public static ResourceManager rmResx = new ResourceManager("PelmeviaDbInstallerResources.PelmeviaResources", typeof(WtLanguageStrings).Assembly);
 
 	    public static System.Drawing.Image m_iDefault = null;
 	    public static System.Drawing.Icon m_iconDefault = null;
 
 	    public static bool InitializeResources() {
-		    rmResx = new System.Resources.ResourceManager("PelmeviaDbInstallerResources.PelmeviaResources", (new WtLanguageStrings()).GetType().Assembly);
+		    rmResx = new System.Resources.ResourceManager("PelmeviaDbInstallerResources.PelmeviaResources", typeof(WtLanguageStrings).Assembly);
 		    CreateDefault();
 		    WtIcons.LoadIcons();
 		    return true;
