@@ -1439,9 +1439,8 @@ namespace Pelmevia.DBInstaller
                 // is bypassed; otherwise it is upgraded. Unlike the managed path, an equal version
                 // counts as up to date here.
                 string db_version = GetDBVersionOnPelmeviaDBExpress(m_DB_To);
-                string desired_version = m_sDB_VERSION_LATEST;
 
-                if (m_Product != Products.ICWEB && !Program.BypassVersionCheck && db_version.CompareTo(desired_version) >= 0)
+                if (m_Product != Products.ICWEB && !Program.BypassVersionCheck && db_version.CompareTo(m_sDB_VERSION_LATEST) >= 0)
                 {
                     try
                     {
@@ -1642,7 +1641,6 @@ namespace Pelmevia.DBInstaller
         /// </summary>
         private void ExecuteFile(string sProgram, string sParameter)
         {
-            Process process = null;
             ProcessStartInfo startInfo = new ProcessStartInfo();
 
             startInfo.CreateNoWindow = true;
@@ -1653,7 +1651,7 @@ namespace Pelmevia.DBInstaller
             startInfo.WindowStyle = ProcessWindowStyle.Normal;
             startInfo.RedirectStandardOutput = true;
 
-            process = Process.Start(startInfo);
+            Process process = Process.Start(startInfo);
             process.WaitForExit();
             File.Delete(sParameter);
         }
@@ -1772,8 +1770,6 @@ namespace Pelmevia.DBInstaller
                     Refresh();
                 }
 				
-				bool bResult = false;
-				
                 if ( (db.bFound == false) )
                 {
 					return false;
@@ -1824,10 +1820,9 @@ namespace Pelmevia.DBInstaller
                         return false;
                     }
 					
-					bResult = FindInFile(db.DatabaseName + "_TestDBConnection.log", "data source=", "master");
-					return bResult;
+					return FindInFile(db.DatabaseName + "_TestDBConnection.log", "data source=", "master");
 				}
-				return bResult;
+				return false;
 			}
 			catch (Exception e)
 			{
@@ -2937,8 +2932,7 @@ namespace Pelmevia.DBInstaller
 
             string bkpName = this.GetDatabaseNameWithVersionForProduct(db.DatabaseName) + sDbVersion;
 
-            DateTime dt = DateTime.Now;
-            bkpName += dt.ToString("yyyyMMddHHmm") + ".bak";
+            bkpName += DateTime.Now.ToString("yyyyMMddHHmm") + ".bak";
 
             return BackupDatabase(db, bkpName);
         }

@@ -137,10 +137,9 @@ namespace Pelmevia.DBInstaller
             // The timeout is 20 seconds, so an unreachable instance holds the UI thread with the
             // wait cursor for up to that long.
             sbConnectString.ConnectTimeout = 20;
-            string sConnectString = sbConnectString.ToString();
             try
             {   Cursor = Cursors.WaitCursor;
-                m_Connection = new SqlConnection(sConnectString);
+                m_Connection = new SqlConnection(sbConnectString.ToString());
                 m_Connection.Open();
                 Cursor = Cursors.Default;
             }
